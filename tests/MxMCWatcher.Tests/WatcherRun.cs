@@ -183,6 +183,9 @@ namespace MxMCWatcher.Tests
             {
                 Process.GetProcessById(id).Kill();
             }
+            // A killed stand-in whose watcher is gone stays listed until the system reaps it, and
+            // Mono's ProcessName throws for it, which would end the next run's watcher.
+            WaitFor(() => StandIns().All(id => !Directory.Exists("/proc/" + id)), 30);
             Directory.Delete(folder, true);
         }
 
