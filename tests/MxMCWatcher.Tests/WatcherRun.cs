@@ -104,7 +104,7 @@ namespace MxMCWatcher.Tests
         /// </summary>
         public void SetRegistryValue(String key, String name, String type, String value)
         {
-            String keyFolder = Path.Combine(Home, ".mono", "registry", "CurrentUser", key.ToLowerInvariant().Replace('\\', '/'));
+            String keyFolder = RegistryFolder(key);
             Directory.CreateDirectory(keyFolder);
             new XElement("values", new XElement("value", new XAttribute("name", name), new XAttribute("type", type), value))
                 .Save(Path.Combine(keyFolder, "values.xml"));
@@ -115,10 +115,17 @@ namespace MxMCWatcher.Tests
         /// </summary>
         public String RegistryValue(String key, String name)
         {
-            String file = Path.Combine(Home, ".mono", "registry", "CurrentUser", key.ToLowerInvariant().Replace('\\', '/'), "values.xml");
-            return XDocument.Load(file).Root.Elements("value")
+            return XDocument.Load(Path.Combine(RegistryFolder(key), "values.xml")).Root.Elements("value")
                 .Where(value => (String)value.Attribute("name") == name)
                 .Select(value => value.Value).FirstOrDefault();
+        }
+
+        /// <summary>
+        /// The folder of Mono's registry that holds a key of HKEY_CURRENT_USER under this run's HOME.
+        /// </summary>
+        String RegistryFolder(String key)
+        {
+            return Path.Combine(Home, ".mono", "registry", "CurrentUser", key.ToLowerInvariant().Replace('\\', '/'));
         }
 
         /// <summary>
