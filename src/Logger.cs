@@ -19,6 +19,10 @@ namespace MxMCWatcher
         private readonly long maxSize = ConfigMxMCWatcher.Default.LogFileMaxSizeBytes;
         private readonly String fileExtension = ConfigMxMCWatcher.Default.LogFileExtension;
         private readonly int maxNumberOfLogFiles = ConfigMxMCWatcher.Default.MaxNumberOfLogFiles;
+        /// <summary>
+        /// True while CreateNewLogFile runs, so a message it logs doesn't start another rotation.
+        /// </summary>
+        private Boolean rotating;
 
         /// <summary>
         /// Create a new Logger class.
@@ -50,23 +54,23 @@ namespace MxMCWatcher
         {
             // Opens and closes the file on every message, so nothing stays locked between writes
             // and other tools can read file 00 while the watcher runs.
-            using (sw = new StreamWriter(getFileName(0), true)) 
+            try
             {
-                try
+                using (sw = new StreamWriter(getFileName(0), true)) 
                 {
                     sw.WriteLine(AddTimeStamp() + message);
                 }
-                catch (IOException e)
-                {
-                    Console.WriteLine("IO exception. Could not write message to the log file. " + e.Message);
-                }
+            }
+            catch (IOException e)
+            {
+                Console.WriteLine("IO exception. Could not write message to the log file. " + e.Message);
             }      
             // The size check comes after the write, so a file can grow past maxSize by one message
             // before it is rotated.
             fi = new FileInfo(getFileName(0));
 
             // Create a new file when the log file exceeds the allowed maximum size
-            if (fi.Length > maxSize)
+            if (fi.Length > maxSize && !rotating)
             {
                 // Rotation renames 00 to 01, so the next message creates a new empty 00.
                 CreateNewLogFile();
@@ -84,6 +88,7 @@ namespace MxMCWatcher
                 sw.Close();
             }
 
+            rotating = true;
             // The number of files won't exceed the maximum defined in the userSettings file
             for (int n = maxNumberOfLogFiles; n >= 0  ; n--)
             {
@@ -99,8 +104,8 @@ namespace MxMCWatcher
                         }
                         catch (Exception e)
                         {
-                            // A failed delete or move logs through LogMessage, which can come back
-                            // here if file 00 is still over maxSize.
+                            // A failed delete or move is logged to file 00 even if it is still over
+                            // maxSize, without rotating again.
                             LogMessage("Exception. Log file could not be deleted. " + e.Message);
                         }
                       
@@ -119,6 +124,7 @@ namespace MxMCWatcher
                     }
                 }
             }
+            rotating = false;
         }
 
         /// <summary>

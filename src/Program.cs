@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Security.AccessControl;
 using System.Threading;
 
@@ -97,6 +98,7 @@ namespace MxMCWatcher
                     if (!processMxMCList.Responding && !timerON)
                     {
                         Thread.Sleep(notRespondingDelay); // Wait, MxMC could just be thinking
+                        processMxMCList.Refresh();
 
                         if (!processMxMCList.Responding)
                         {
@@ -132,6 +134,7 @@ namespace MxMCWatcher
         /// </summary>
         /// <param name="proc">MxMC process that is running</param>
         /// <returns>The MxMC process object that was started</returns>
+        [MethodImpl(MethodImplOptions.Synchronized)] // The poll loop and the timer restart one at a time
         private static Process RestartMxMC(Process proc)
         {
             CloseMxMC(proc);
@@ -167,14 +170,16 @@ namespace MxMCWatcher
                 catch (System.ComponentModel.Win32Exception e)
                 {
                     logger.LogMessage("Win32 exception. MxMC process could not be started." + e.Message);
+                    return null;
                 }
                 catch (System.InvalidOperationException e)
                 {
                     logger.LogMessage("Invalid operation exception. MxMC process could not be started." + e.Message);
+                    return null;
                 }
 
-                // The Process object is returned even when Start threw, so a later CloseMxMC will
-                // wait on a process that never ran.
+                // When Start threw, null is returned as when nothing was started, so a later
+                // CloseMxMC kills the client that runs then instead of waiting on this object.
                 return proc;
             }
 
@@ -279,8 +284,7 @@ namespace MxMCWatcher
             String subKeyName = "crash-log";
             String value = "false";
 
-            // Only sets the value when it exists and differs, so false is written only where
-            // crash-log was already present.
+            // Only sets the value when it is missing or differs from false.
             if (ModifyRegistryKey(keyName, subKeyName, value))
                 logger.LogMessage("Registry key crash-log set to false");
         }
@@ -305,8 +309,8 @@ namespace MxMCWatcher
         private static void BackUpMxMCLogFiles()
         {
             DateTime currentTime = DateTime.Now;
-            // Date parts are not zero-padded, so several backups in one second would share a name
-            // and the move would throw.
+            // Date parts are not zero-padded, so several backups in one second would share a name;
+            // the later move then fails and the log file stays where it is.
             String suffix = "." + currentTime.Year + "_" + currentTime.Month + "_" + currentTime.Day + "-" +
                             currentTime.Hour + "_" + currentTime.Minute + "_" + currentTime.Second;
             
@@ -325,8 +329,14 @@ namespace MxMCWatcher
                 FileInfo fiMxMCLog = new FileInfo(Path.Combine(fileLocation, file));
                 if (fiMxMCLog.Exists)
                 {
-                    // An exception from the move is not caught here and ends up in StartMxMC.
-                    fiMxMCLog.MoveTo(fiMxMCLog.FullName + suffix + ".bak");
+                    try
+                    {
+                        fiMxMCLog.MoveTo(fiMxMCLog.FullName + suffix + ".bak");
+                    }
+                    catch (IOException e)
+                    {
+                        logger.LogMessage("IO exception. MxMC log file could not be backed up. " + e.Message);
+                    }
                 }
             }
 
@@ -350,8 +360,8 @@ namespace MxMCWatcher
 
                 if (rk != null)
                 {
-                    // Missing values are never created. The value is only changed when it already
-                    // exists and its text differs, e.g. a stored 0 against 1.
+                    // A missing value is created. An existing value is only changed when its text
+                    // differs, e.g. a stored 0 against 1.
                     foreach (String name in rk.GetValueNames())
                     {
                         if (name == subKeyName)
@@ -364,6 +374,12 @@ namespace MxMCWatcher
                             
                         }
                     }
+                    if (rk.GetValue(subKeyName) == null)
+                    {
+                        rk.SetValue(subKeyName, value);
+                        ret = true;
+                    }
+                    rk.Close();
                 }
             }
             catch (UnauthorizedAccessException e)

@@ -74,6 +74,19 @@ namespace MxMCWatcher.Tests
                 Assert.Contains("MxMC not responding. Restarting program", run.Log());
                 Assert.Contains("Closing MxMC.", run.Log());
             }
+            using (WatcherRun run = new WatcherRun())
+            {
+                run.Start(new Dictionary<String, String>
+                {
+                    ["PollDelayMilliseconds"] = "100",
+                    ["DelayProgramNotRespondingMilliseconds"] = "0",
+                    ["DelayStartProgramMilliseconds"] = "100",
+                });
+
+                // Two starts within one second give the client's log the same backup name.
+                Assert.True(WatcherRun.WaitFor(() => run.Log().Contains("MxMC log file could not be backed up."), 30));
+                Assert.False(run.Exits(2));
+            }
         }
 
         [Fact]
@@ -106,7 +119,7 @@ namespace MxMCWatcher.Tests
         }
 
         [Fact]
-        public void TurnsOffTheErrorReportingPopUpOnlyWhereItIsShown()
+        public void TurnsOffTheErrorReportingPopUp()
         {
             using (WatcherRun run = new WatcherRun())
             {
@@ -123,8 +136,8 @@ namespace MxMCWatcher.Tests
                 run.Start(new Dictionary<String, String> { ["MxMCExecutablePath"] = Missing });
 
                 Assert.True(run.Exits(30));
-                Assert.Null(run.RegistryValue(WatcherRun.ErrorReportingKey, "DontShowUI"));
-                Assert.Contains("MxMC executable could not be found. Exiting.", run.Log());
+                Assert.Equal("1", run.RegistryValue(WatcherRun.ErrorReportingKey, "DontShowUI"));
+                Assert.Equal("0", run.RegistryValue(WatcherRun.ErrorReportingKey, "Disabled"));
             }
             using (WatcherRun run = new WatcherRun())
             {
@@ -164,6 +177,22 @@ namespace MxMCWatcher.Tests
                 Assert.Contains("MxMC executable could not be found. Exiting.", run.Log(1, ".log"));
                 Assert.Contains("Registry key DontShowUI set to 1", run.Log(2, ".log"));
                 Assert.Equal("zero", run.Log(3, ".log"));
+            }
+            using (WatcherRun run = new WatcherRun())
+            {
+                // File 00 is over the size and can't be moved onto 01.
+                File.WriteAllText(Path.Combine(run.Work, "test_log_00.log"), new String('x', 100));
+                Directory.CreateDirectory(Path.Combine(run.Work, "test_log_01.log"));
+                run.Start(new Dictionary<String, String>
+                {
+                    ["MxMCExecutablePath"] = Missing,
+                    ["LogFileExtension"] = ".log",
+                    ["LogFileMaxSizeBytes"] = "40",
+                });
+
+                Assert.True(run.Exits(30));
+                Assert.Contains("Log file could not be moved.", run.Log(0, ".log"));
+                Assert.Contains("MxMC executable could not be found. Exiting.", run.Log(0, ".log"));
             }
         }
     }
