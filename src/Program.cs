@@ -265,8 +265,7 @@ namespace MxMCWatcher
                 }
 
                 timerON =  true;
-                int x = ConfigMxMCWatcher.Default.RestartMxMCEveryHours;
-                logger.LogMessage("Restarting program after " + x + " hours.");
+                logger.LogMessage("Restarting program after " + ConfigMxMCWatcher.Default.RestartMxMCEveryHours + " hours.");
 
                 RestartMxMC(processMxMCList);
 
