@@ -30,7 +30,7 @@ namespace MxMCWatcher
         static Process processMxMCList = null;
 
         // Each setting can be modified from the userSettings.config file. Default values are in
-        // Properties/Settings.Designer.cs
+        // ConfigMxMCWatcher.Designer.cs
         static readonly int pollDelay = ConfigMxMCWatcher.Default.PollDelayMilliseconds;
         /// <summary>
         /// Both delays block the polling loop, so a restart can take up to startDelay twice over
