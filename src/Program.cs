@@ -361,19 +361,8 @@ namespace MxMCWatcher
                 {
                     // A missing value is created. An existing value is only changed when its text
                     // differs, e.g. a stored 0 against 1.
-                    foreach (String name in rk.GetValueNames())
-                    {
-                        if (name == subKeyName)
-                        {
-                            if (rk.GetValue(subKeyName).ToString() != value.ToString())
-                            {
-                                rk.SetValue(subKeyName, value);
-                                ret = true;
-                            }
-                            
-                        }
-                    }
-                    if (rk.GetValue(subKeyName) == null)
+                    Object current = rk.GetValue(subKeyName);
+                    if (current == null || current.ToString() != value.ToString())
                     {
                         rk.SetValue(subKeyName, value);
                         ret = true;
